@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -14,7 +15,7 @@ public class ReaderTests
 
     internal static String Peptide(String sequence, double charge, String matches = "") =>
         $"<PeptideItem><Sequence>{sequence}</Sequence><Score>7.5</Score><additional><Precursor_mass>1000</Precursor_mass>" +
-        $"<Weighted_average_charge_state>{charge}</Weighted_average_charge_state><Precursor_retention_time_in_minutes>12.5</Precursor_retention_time_in_minutes>" +
+        $"<Weighted_average_charge_state>{charge.ToString(CultureInfo.InvariantCulture)}</Weighted_average_charge_state><Precursor_retention_time_in_minutes>12.5</Precursor_retention_time_in_minutes>" +
         $"<Precursor_error_in_ppm>5</Precursor_error_in_ppm>{matches}</additional></PeptideItem>";
 
     private static UntitledPeptideSearchHitWithExactRunName[] Read(params String[] experiments) =>
