@@ -45,7 +45,7 @@ namespace ProteinLynxMsmsImporter
                     // The file is parsed fully here, so closing the stream after this block is
                     // fine even though ReadHits is lazy.
                     var progenesis = ProteinLynxProgenesisLcmsXmlReader.Load(reader);
-                    result.AddRange(progenesis.ReadHits().Select(h => (IDictionary<String, Object>) h.ToExportFormat()));
+                    result.AddRange(progenesis.ReadHits().Select(h => h.ToExportFormat()));
                 }
             return result;
         }
