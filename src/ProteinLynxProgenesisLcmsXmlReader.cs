@@ -58,8 +58,8 @@ namespace ProteinLynxMsmsImporter
             // "C:\data\run1.raw" becomes "run1".
             var runName = Path.GetFileNameWithoutExtension(sampleName.Value);
             // Each GelFreeIdentification element is read as one protein.
-            foreach (var peptideCollection in experiment.Elements("GelFreeIdentification"))
-                foreach (var hit in ReadProtein(runName, peptideCollection))
+            foreach (var proteinElement in experiment.Elements("GelFreeIdentification"))
+                foreach (var hit in ReadProtein(runName, proteinElement))
                     yield return hit;
         }
 
@@ -70,11 +70,11 @@ namespace ProteinLynxMsmsImporter
             var molecularMass = proteinElement.OptionalElementNumber("Calculated_molecular_weight", -1);
             var protein = new ProteinInformation(accession, description, molecularMass);
             foreach (var peptideElement in proteinElement.Elements("PeptideItem"))
-                foreach (var hit in ReadPeptides(runName, protein, peptideElement))
+                foreach (var hit in ReadPeptide(runName, protein, peptideElement))
                     yield return hit;
         }
 
-        private static IEnumerable<UntitledPeptideSearchHitWithExactRunName> ReadPeptides(String runName, ProteinInformation protein, XContainer peptideElement)
+        private static IEnumerable<UntitledPeptideSearchHitWithExactRunName> ReadPeptide(String runName, ProteinInformation protein, XContainer peptideElement)
         {
             var sequence = peptideElement.RequiredElement("Sequence").Value;
             var score = peptideElement.RequiredElementAsNumber("Score");
