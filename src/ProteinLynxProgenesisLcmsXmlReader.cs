@@ -100,9 +100,9 @@ namespace ProteinLynxMsmsImporter
         private static IEnumerable<PeptideModification> Modifications(XContainer additionalPeptide, PeptideInformation peptide)
         {
             var hasCterm = false;
-            foreach (var matchType in additionalPeptide.Elements("Match"))
+            foreach (var match in additionalPeptide.Elements("Match"))
             {
-                foreach (var modification in matchType.Elements("Modification"))
+                foreach (var modification in match.Elements("Modification"))
                     if (modification.RequiredAttribute("type").Value == "variable")
                     {
                         // Positions in the file are 1-based; they are converted to 0-based here.
@@ -113,10 +113,10 @@ namespace ProteinLynxMsmsImporter
                         hasCterm |= position == peptide.CTerminal;
                         yield return new PeptideModification(modificationName, position);
                     }
-                var typeAttibute = matchType.Attribute("Type");
+                var typeAttribute = match.Attribute("Type");
                 // Adds a neutral-loss modification on the C-terminus unless a variable
                 // modification already occupies it.
-                if (typeAttibute != null && typeAttibute.Value == "match with neutral loss" && !hasCterm)
+                if (typeAttribute != null && typeAttribute.Value == "match with neutral loss" && !hasCterm)
                     yield return new PeptideModification("neutral loss", peptide.CTerminal);
             }
         }
